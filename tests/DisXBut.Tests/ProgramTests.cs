@@ -1,0 +1,89 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+
+namespace DisXBut.Tests
+{
+    // runs DisXBut.exe under mono in a fresh folder, as its users do;
+    // one class, so that no two dialogs are up at the same time
+    public class ProgramTests
+    {
+        private const int WAIT_MS = 30000;
+        private const string LAUNCH_INI = "100\n50\n0\n/bin/sh\n-c \"echo started > launched.txt\"\n";
+
+        private static string NewFolder(string ini)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "disxbut-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            string build = AppDomain.CurrentDomain.BaseDirectory;
+            foreach (string name in new[] { "DisXBut.exe", "libUser32.so" })
+            {
+                if (File.Exists(Path.Combine(build, name)))
+                {
+                    File.Copy(Path.Combine(build, name), Path.Combine(dir, name));
+                }
+            }
+            if (ini != null)
+            {
+                File.WriteAllText(Path.Combine(dir, "DISXBUT.INI"), ini);
+            }
+            return dir;
+        }
+
+        private static Process Start(string file, string args, string dir)
+        {
+            var info = new ProcessStartInfo(file, args)
+            {
+                WorkingDirectory = dir,
+                UseShellExecute = false,
+                RedirectStandardError = true,
+            };
+            return Process.Start(info);
+        }
+
+        // runs the program, answers its dialog with OK when one is expected, gives the exit code
+        private static int Run(string dir, string args, bool dialog, out string stderr)
+        {
+            using (Process program = Start("mono", "DisXBut.exe " + args, dir))
+            {
+                try
+                {
+                    if (dialog)
+                    {
+                        using (Process ok = Start("xdotool", "search --sync --name Chyba key --window %1 Return", dir))
+                        {
+                            if (!ok.WaitForExit(WAIT_MS))
+                            {
+                                ok.Kill();
+                                throw new TimeoutException("no dialog");
+                            }
+                        }
+                    }
+                    Assert.True(program.WaitForExit(WAIT_MS), "the program did not end");
+                    stderr = program.StandardError.ReadToEnd();
+                    return program.ExitCode;
+                }
+                finally
+                {
+                    if (!program.HasExited)
+                    {
+                        program.Kill();
+                    }
+                }
+            }
+        }
+
+        [Theory]
+        [InlineData("x", LAUNCH_INI, 0)]
+        [InlineData("$ $", LAUNCH_INI, 0)]
+        [InlineData("$", null, 1)]
+        public void ErrorShowsDialog(string args, string ini, int exitCode)
+        {
+            string dir = NewFolder(ini);
+            string stderr;
+            Assert.Equal(exitCode, Run(dir, args, true, out stderr));
+            Assert.False(File.Exists(Path.Combine(dir, "launched.txt")));
+        }
+    }
+}
