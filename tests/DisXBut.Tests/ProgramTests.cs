@@ -78,6 +78,7 @@ namespace DisXBut.Tests
         [InlineData("x", LAUNCH_INI, 0)]
         [InlineData("$ $", LAUNCH_INI, 0)]
         [InlineData("$", null, 1)]
+        [InlineData("$", "75\n25\n1000\n", 1)]
         public void ErrorShowsDialog(string args, string ini, int exitCode)
         {
             string dir = NewFolder(ini);

@@ -122,7 +122,7 @@ namespace DisXBut
                 // at least 4 lines are required
                 if (ParamsList.Count < 4)
                 {
-                    ErrorLog.ShowErrorMessage("Soubor " + this.IniFilePath + "je pravděpodobně poškozen.");
+                    ErrorLog.ShowErrorMessage("Soubor " + this.IniFilePath + " je pravděpodobně poškozen.");
                     // и выходим из приложения
                     Environment.Exit(1);
                 }

@@ -14,12 +14,12 @@ namespace DisXBut
         {
             // убедитесь, что используются полные пути
             // make sure that you are using full paths
-            string processFileName = Process.GetCurrentProcess().MainModule.FileName;
+            string processFileName = System.Reflection.Assembly.GetEntryAssembly().Location;
             // если вы получаете полный путь к исполняемому файлу
             // then, You should get the executable file's full path
             string processPath = Path.GetDirectoryName(processFileName);
             // files must be in the same folder
-            string configFileName = processPath + "\\DISXBUT.INI";
+            string configFileName = Path.Combine(processPath, DOSBoxServices.CONFIG_FILE_NAME);
             // проверьте, что INI-файл существует в той же папке
             // and then check the config file in the same folder
             if (!CheckConfigFileExists(configFileName))
