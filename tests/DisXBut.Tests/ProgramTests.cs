@@ -10,7 +10,7 @@ namespace DisXBut.Tests
     public class ProgramTests
     {
         private const int WAIT_MS = 30000;
-        private const string LAUNCH_INI = "100\n50\n0\n/bin/sh\n-c \"echo started > launched.txt\"\n";
+        private const string LAUNCH_INI = "100\n50\n500\n/bin/sh\n-c \"echo started > launched.txt\"\n";
 
         private static string NewFolder(string ini)
         {
@@ -85,6 +85,26 @@ namespace DisXBut.Tests
             string stderr;
             Assert.Equal(exitCode, Run(dir, args, true, out stderr));
             Assert.False(File.Exists(Path.Combine(dir, "launched.txt")));
+        }
+
+        [Fact]
+        public void LaunchRemovesMenuItemAndMovesWindow()
+        {
+            string dir = NewFolder(LAUNCH_INI);
+            string stderr;
+            Assert.Equal(0, Run(dir, "$", false, out stderr));
+            Assert.Equal("started", File.ReadAllText(Path.Combine(dir, "launched.txt")).Trim());
+            Assert.Contains("RemoveMenu(hMenu=0, nPosition=6, wFlags=1024)", stderr);
+            Assert.Contains("MoveWindow(hWnd=0, x=100, y=50,", stderr);
+        }
+
+        [Fact]
+        public void ZeroOrNonNumberPositionFallsBackToDefault()
+        {
+            string dir = NewFolder("0\nabc\n0\n/bin/true\n");
+            string stderr;
+            Assert.Equal(0, Run(dir, "$", false, out stderr));
+            Assert.Contains("MoveWindow(hWnd=0, x=" + DOSBoxServices.X_POSITION + ", y=" + DOSBoxServices.Y_POSITION + ",", stderr);
         }
     }
 }
