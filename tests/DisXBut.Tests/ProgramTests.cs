@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Text;
 using Xunit;
 
 namespace DisXBut.Tests
@@ -38,14 +39,17 @@ namespace DisXBut.Tests
                 WorkingDirectory = dir,
                 UseShellExecute = false,
                 RedirectStandardError = true,
+                RedirectStandardOutput = true,
+                StandardOutputEncoding = Encoding.UTF8,
             };
             return Process.Start(info);
         }
 
         // runs the program, answers its dialog with OK when one is expected, gives the exit code
-        private static int Run(string dir, string args, bool dialog, out string stderr)
+        // and the output: the User32 stand-in's calls, and mono's trace of the dialog's message
+        private static int Run(string dir, string args, bool dialog, out string output)
         {
-            using (Process program = Start("mono", "DisXBut.exe " + args, dir))
+            using (Process program = Start("mono", "--trace=M:DisXBut.ErrorLog:ShowErrorMessage DisXBut.exe " + args, dir))
             {
                 try
                 {
@@ -61,7 +65,7 @@ namespace DisXBut.Tests
                         }
                     }
                     Assert.True(program.WaitForExit(WAIT_MS), "the program did not end");
-                    stderr = program.StandardError.ReadToEnd();
+                    output = program.StandardError.ReadToEnd() + program.StandardOutput.ReadToEnd();
                     return program.ExitCode;
                 }
                 finally
@@ -75,15 +79,16 @@ namespace DisXBut.Tests
         }
 
         [Theory]
-        [InlineData("x", LAUNCH_INI, 0)]
-        [InlineData("$ $", LAUNCH_INI, 0)]
-        [InlineData("$", null, 1)]
-        [InlineData("$", "75\n25\n1000\n", 1)]
-        public void ErrorShowsDialog(string args, string ini, int exitCode)
+        [InlineData("x", LAUNCH_INI, 0, "Chybný parametr!")]
+        [InlineData("$ $", LAUNCH_INI, 0, "Chybný počet parametrů!")]
+        [InlineData("$", null, 1, "file name has not been provided")]
+        [InlineData("$", "75\n25\n1000\n", 1, "DISXBUT.INI je pravděpodobně poškozen.")]
+        public void ErrorShowsDialog(string args, string ini, int exitCode, string message)
         {
             string dir = NewFolder(ini);
-            string stderr;
-            Assert.Equal(exitCode, Run(dir, args, true, out stderr));
+            string output;
+            Assert.Equal(exitCode, Run(dir, args, true, out output));
+            Assert.Contains(message, output);
             Assert.False(File.Exists(Path.Combine(dir, "launched.txt")));
         }
 
@@ -91,20 +96,20 @@ namespace DisXBut.Tests
         public void LaunchRemovesMenuItemAndMovesWindow()
         {
             string dir = NewFolder(LAUNCH_INI);
-            string stderr;
-            Assert.Equal(0, Run(dir, "$", false, out stderr));
+            string output;
+            Assert.Equal(0, Run(dir, "$", false, out output));
             Assert.Equal("started", File.ReadAllText(Path.Combine(dir, "launched.txt")).Trim());
-            Assert.Contains("RemoveMenu(hMenu=0, nPosition=6, wFlags=1024)", stderr);
-            Assert.Contains("MoveWindow(hWnd=0, x=100, y=50,", stderr);
+            Assert.Contains("RemoveMenu(hMenu=0, nPosition=6, wFlags=1024)", output);
+            Assert.Contains("MoveWindow(hWnd=0, x=100, y=50,", output);
         }
 
         [Fact]
         public void ZeroOrNonNumberPositionFallsBackToDefault()
         {
             string dir = NewFolder("0\nabc\n0\n/bin/true\n");
-            string stderr;
-            Assert.Equal(0, Run(dir, "$", false, out stderr));
-            Assert.Contains("MoveWindow(hWnd=0, x=" + DOSBoxServices.X_POSITION + ", y=" + DOSBoxServices.Y_POSITION + ",", stderr);
+            string output;
+            Assert.Equal(0, Run(dir, "$", false, out output));
+            Assert.Contains("MoveWindow(hWnd=0, x=" + DOSBoxServices.X_POSITION + ", y=" + DOSBoxServices.Y_POSITION + ",", output);
         }
     }
 }
