@@ -42,6 +42,8 @@ namespace DisXBut.Tests
                 RedirectStandardOutput = true,
                 StandardOutputEncoding = Encoding.UTF8,
             };
+            // a dosbox put in the folder is found first on the PATH
+            info.EnvironmentVariables["PATH"] = dir + ":" + info.EnvironmentVariables["PATH"];
             return Process.Start(info);
         }
 
@@ -81,7 +83,6 @@ namespace DisXBut.Tests
         [Theory]
         [InlineData("x", LAUNCH_INI, 0, "Chybný parametr!")]
         [InlineData("$ $", LAUNCH_INI, 0, "Chybný počet parametrů!")]
-        [InlineData("$", null, 1, "file name has not been provided")]
         [InlineData("$", "75\n25\n1000\n", 1, "DISXBUT.INI je pravděpodobně poškozen.")]
         public void ErrorShowsDialog(string args, string ini, int exitCode, string message)
         {
@@ -100,7 +101,19 @@ namespace DisXBut.Tests
             Assert.Equal(0, Run(dir, "$", false, out output));
             Assert.Equal("started", File.ReadAllText(Path.Combine(dir, "launched.txt")).Trim());
             Assert.Contains("RemoveMenu(hMenu=0, nPosition=6, wFlags=1024)", output);
-            Assert.Contains("MoveWindow(hWnd=0, x=100, y=50,", output);
+            Assert.Contains("MoveWindow(hWnd=0, x=100, y=50, cx=640, cy=400,", output);
+        }
+
+        [Fact]
+        public void SafeModeStartsDosBoxOnDefaults()
+        {
+            string dir = NewFolder(null);
+            File.WriteAllText(Path.Combine(dir, "dosbox"), "#!/bin/sh\necho started > launched.txt\n");
+            Start("chmod", "+x dosbox", dir).WaitForExit(WAIT_MS);
+            string output;
+            Assert.Equal(0, Run(dir, "$", false, out output));
+            Assert.Equal("started", File.ReadAllText(Path.Combine(dir, "launched.txt")).Trim());
+            Assert.Contains("MoveWindow(hWnd=0, x=" + DOSBoxServices.X_POSITION + ", y=" + DOSBoxServices.Y_POSITION + ",", output);
         }
 
         [Fact]

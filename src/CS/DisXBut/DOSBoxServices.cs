@@ -12,6 +12,7 @@ namespace DisXBut
         public const int X_POSITION = 0x4b;
         public const int Y_POSITION = 0x19;
         public const string CONFIG_FILE_NAME = "DISXBUT.INI";
+        public const string DOSBOX_PATH = "dosbox";
         public const string BACKSLASH_CHAR = "\\";
         public const int X_LIMIT = 500;
         public const int Y_LIMIT = 500;
@@ -42,6 +43,13 @@ namespace DisXBut
         // эта функция изменяет положения окна
         [DllImport("User32.dll", CharSet = CharSet.Auto, ExactSpelling = true)]
         private static extern bool MoveWindow(IntPtr hWnd, int x, int y, int cx, int cy, bool repaint);
+
+        // размеры окна, чтобы при перемещении их не менять
+        [DllImport("User32.dll")]
+        private static extern bool GetWindowRect(IntPtr hWnd, out RECT lpRect);
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct RECT { public int Left, Top, Right, Bottom; }
 
         // если INI-файла нет, то запускаем класс с настройками по умолчанию
         // safety lock mode to set default parameters
@@ -85,7 +93,10 @@ namespace DisXBut
                 RemoveMenu(m_hMenu, m_menuItemCount, MF_BYPOSITION);
                 // перемещаем окно согласно координатам
                 // moves a DOSBox window to the configured position
-                MoveWindow(m_dosBoxProcess.MainWindowHandle, m_xPosition, m_yPosition, 0, 0, true);
+                // keeping its size
+                RECT m_rect;
+                GetWindowRect(m_dosBoxProcess.MainWindowHandle, out m_rect);
+                MoveWindow(m_dosBoxProcess.MainWindowHandle, m_xPosition, m_yPosition, m_rect.Right - m_rect.Left, m_rect.Bottom - m_rect.Top, true);
             }
             catch (Exception ex)
             {
@@ -104,6 +115,8 @@ namespace DisXBut
             m_yPosition = Y_POSITION;
             // timeout of the launching DOSBox process
             m_processTimeout = PROCESS_TIMEOUT;
+            // DOSBox found on the PATH
+            m_dosBoxPath = DOSBOX_PATH;
         }
 
         // загрузка значений из INI-файла
