@@ -9,8 +9,8 @@ namespace DisXBut
     {
         private const int MF_BYPOSITION = 0x400;
         public const int PROCESS_TIMEOUT = 1000;
-        public const int X_POSITION = 0x4b;
-        public const int Y_POSITION = 0x19;
+        public const int X_POSITION = 75;
+        public const int Y_POSITION = 25;
         public const string CONFIG_FILE_NAME = "DISXBUT.INI";
         public const string DOSBOX_PATH = "dosbox";
         public const string BACKSLASH_CHAR = "\\";
