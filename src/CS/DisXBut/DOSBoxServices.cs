@@ -38,7 +38,7 @@ namespace DisXBut
 
         // получить количество вложенных элементов в основном меню
         [DllImport("User32", EntryPoint = "GetMenuItemCount")]
-        private static extern int GetMenuItemCount(IntPtr hWnd);
+        private static extern int GetMenuItemCount(IntPtr hMenu);
 
         // эта функция изменяет положения окна
         [DllImport("User32.dll", CharSet = CharSet.Auto, ExactSpelling = true)]
