@@ -88,15 +88,15 @@ namespace DisXBut
 
                 // удаляем системное меню окна
                 // template code from the internet to delete the system menu
-                IntPtr m_hMenu = GetSystemMenu(m_dosBoxProcess.MainWindowHandle, false);
-                int m_menuItemCount = GetMenuItemCount(m_hMenu) - 1;
-                RemoveMenu(m_hMenu, m_menuItemCount, MF_BYPOSITION);
+                IntPtr hMenu = GetSystemMenu(m_dosBoxProcess.MainWindowHandle, false);
+                int lastItemPosition = GetMenuItemCount(hMenu) - 1;
+                RemoveMenu(hMenu, lastItemPosition, MF_BYPOSITION);
                 // перемещаем окно согласно координатам
                 // moves a DOSBox window to the configured position
                 // keeping its size
-                RECT m_rect;
-                GetWindowRect(m_dosBoxProcess.MainWindowHandle, out m_rect);
-                MoveWindow(m_dosBoxProcess.MainWindowHandle, m_xPosition, m_yPosition, m_rect.Right - m_rect.Left, m_rect.Bottom - m_rect.Top, true);
+                RECT rect;
+                GetWindowRect(m_dosBoxProcess.MainWindowHandle, out rect);
+                MoveWindow(m_dosBoxProcess.MainWindowHandle, m_xPosition, m_yPosition, rect.Right - rect.Left, rect.Bottom - rect.Top, true);
             }
             catch (Exception ex)
             {
