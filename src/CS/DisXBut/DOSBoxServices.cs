@@ -124,13 +124,13 @@ namespace DisXBut
         {
             try
             {
-                StreamReader texter = new StreamReader(fileName);
+                StreamReader reader = new StreamReader(fileName);
                 // initialize buffer
-                while (texter.Peek() >= 0)
+                while (reader.Peek() >= 0)
                 { // fill him
-                    ParamsList.Add(texter.ReadLine());
+                    ParamsList.Add(reader.ReadLine());
                 }
-                texter.Close();
+                reader.Close();
                 // проверяем количество строк в файле
                 // at least 4 lines are required
                 if (ParamsList.Count < 4)
@@ -186,12 +186,12 @@ namespace DisXBut
             try
             {
                 int resultLinesCount = 0;
-                StreamReader texter = new StreamReader(fileName);
-                while (texter.ReadLine() != null)
+                StreamReader reader = new StreamReader(fileName);
+                while (reader.ReadLine() != null)
                 {
                     resultLinesCount += 1;
                 }
-                texter.Close();
+                reader.Close();
                 return resultLinesCount;
             }
             catch
