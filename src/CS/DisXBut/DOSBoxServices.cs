@@ -145,10 +145,10 @@ namespace DisXBut
                     SetParams();
                 }
             }
-            catch (IOException IO)
+            catch (IOException ex)
             { // файл недоступен или заблокирован
                 // show the read error
-                ErrorLog.ShowErrorMessage(IO.Message);
+                ErrorLog.ShowErrorMessage(ex.Message);
             }
             catch
             { // файл не существует
