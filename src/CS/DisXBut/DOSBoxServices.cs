@@ -221,12 +221,12 @@ namespace DisXBut
         }
 
         // get the offset value
-        private int GetMoveValue(string value, int default_position)
+        private int GetMoveValue(string value, int defaultPosition)
         {
             int i = 0;
             if (!Int32.TryParse(value, out i) || value == "0")
             {
-                return default_position;
+                return defaultPosition;
             }
             // check the correct limits
             if (Int32.Parse(value) >= 0 && Int32.Parse(value) <= 500)
@@ -235,7 +235,7 @@ namespace DisXBut
             }
             else
             {
-                return default_position;
+                return defaultPosition;
             }
         }
     }
